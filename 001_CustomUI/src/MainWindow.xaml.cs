@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Windows.Navigation;
+using static CustomUI.CustomBootstrapperApplication;
 
 namespace CustomUI
 {
