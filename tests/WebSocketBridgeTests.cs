@@ -92,4 +92,19 @@ public class WebSocketBridgeTests : IDisposable
         Assert.NotEqual("close ", call);
         Assert.Empty(calls);
     }
+
+    [Fact]
+    public void InitializeFailureReachesErrorCallback()
+    {
+        WebSocketBridge.Initialize("not a url", "http://127.0.0.1",
+            Marshal.GetFunctionPointerForDelegate(onOpen), Marshal.GetFunctionPointerForDelegate(onMessage),
+            Marshal.GetFunctionPointerForDelegate(onError), Marshal.GetFunctionPointerForDelegate(onClose));
+        Assert.StartsWith("error ", Next());
+
+        WebSocketBridge.Initialize("ws://127.0.0.1:" + port + "/", "http://127.0.0.1",
+            IntPtr.Zero, Marshal.GetFunctionPointerForDelegate(onMessage),
+            Marshal.GetFunctionPointerForDelegate(onError), Marshal.GetFunctionPointerForDelegate(onClose));
+        Assert.StartsWith("error ", Next());
+        Assert.Empty(calls);
+    }
 }

@@ -142,7 +142,12 @@ namespace CustomUI
             }
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
             {
-                if(isInstall)
+                // Status is an HRESULT; a negative one means the install, update or uninstall failed.
+                if (e.Status < 0)
+                {
+                    process.Content = "Setup failed";
+                }
+                else if(isInstall)
                 {
                     if (isUpdate)
                         process.Content = "AlfTrader updated successfully";

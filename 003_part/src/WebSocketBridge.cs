@@ -21,8 +21,7 @@ public class WebSocketBridge
     public delegate void OnCloseCallback([MarshalAs(UnmanagedType.LPStr)] string msg);
 
     /// <summary>
-    /// One shared socket per process; calling Initialize again replaces it, and the old socket's
-    /// handlers still point at the same static callbacks.
+    /// One shared socket per process; calling Initialize again closes it if open and replaces it.
     /// </summary>
     private static WebSocketSharp.WebSocket clientSocket;
 
@@ -34,10 +33,13 @@ public class WebSocketBridge
     public static void Initialize([MarshalAs(UnmanagedType.LPStr)] string url,
         [MarshalAs(UnmanagedType.LPStr)] string origin, IntPtr OnOpen, IntPtr OnMessage, IntPtr OnError, IntPtr OnClose)
     {
-        // Any failure here is swallowed, so the caller cannot tell; Connect, Close and SendMessage
-        // then act on whatever clientSocket holds.
+        // Any failure here reaches the error callback and leaves no socket, so Connect, Close and
+        // SendMessage throw until Initialize succeeds.
         try
         {
+            if (clientSocket?.ReadyState == WebSocketState.Open)
+                clientSocket.Close();
+            _onErrorCallback = Marshal.GetDelegateForFunctionPointer(OnError, typeof(OnErrorCallback)) as OnErrorCallback;
             clientSocket = new WebSocketSharp.WebSocket(url);
             clientSocket.OnClose += new EventHandler<WebSocketSharp.CloseEventArgs>(ClientSocket_OnClose);
             clientSocket.OnError += new EventHandler<WebSocketSharp.ErrorEventArgs>(ClientSocket_OnError);
@@ -48,15 +50,17 @@ public class WebSocketBridge
             // valid while the socket can still raise events.
             _onOpenCallback = Marshal.GetDelegateForFunctionPointer(OnOpen, typeof(OnOpenCallback)) as OnOpenCallback;
             _onMessageCallback = Marshal.GetDelegateForFunctionPointer(OnMessage, typeof(OnMessageCallback)) as OnMessageCallback;
-            _onErrorCallback = Marshal.GetDelegateForFunctionPointer(OnError, typeof(OnErrorCallback)) as OnErrorCallback;
             _onCloseCallback = Marshal.GetDelegateForFunctionPointer(OnClose, typeof(OnCloseCallback)) as OnCloseCallback;
 
             // Only TLS 1.2 and 1.3 may be negotiated, so a server offering only older versions
-            // fails the handshake.
-            clientSocket.SslConfiguration.EnabledSslProtocols = (SslProtocols.Tls12 | SslProtocols.Tls13);
+            // fails the handshake. A ws:// socket has no SSL configuration.
+            if (clientSocket.IsSecure)
+                clientSocket.SslConfiguration.EnabledSslProtocols = (SslProtocols.Tls12 | SslProtocols.Tls13);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            clientSocket = null;
+            _onErrorCallback?.Invoke(ex.Message);
         }
     }
 
