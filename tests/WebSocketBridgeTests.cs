@@ -39,9 +39,9 @@ public class WebSocketBridgeTests : IDisposable
         return port;
     }
 
-    private static void Initialize(int port)
+    private static void Initialize(string url)
     {
-        WebSocketBridge.Initialize("ws://127.0.0.1:" + port + "/", "http://127.0.0.1",
+        WebSocketBridge.Initialize(url, "http://127.0.0.1",
             Marshal.GetFunctionPointerForDelegate(onOpen), Marshal.GetFunctionPointerForDelegate(onMessage),
             Marshal.GetFunctionPointerForDelegate(onError), Marshal.GetFunctionPointerForDelegate(onClose));
     }
@@ -56,7 +56,7 @@ public class WebSocketBridgeTests : IDisposable
     [Fact]
     public void ConnectEchoesMessagesInOrderThenCloses()
     {
-        Initialize(port);
+        Initialize("ws://127.0.0.1:" + port + "/");
         WebSocketBridge.Connect();
         Assert.Equal("open", Next());
 
@@ -72,7 +72,7 @@ public class WebSocketBridgeTests : IDisposable
     [Fact]
     public void ConnectWhileOpenReachesErrorCallback()
     {
-        Initialize(port);
+        Initialize("ws://127.0.0.1:" + port + "/");
         WebSocketBridge.Connect();
         Assert.Equal("open", Next());
 
@@ -84,7 +84,7 @@ public class WebSocketBridgeTests : IDisposable
     [Fact]
     public void RefusedConnectionBringsCloseWithReasonAndNoOpen()
     {
-        Initialize(FreePort());
+        Initialize("ws://127.0.0.1:" + FreePort() + "/");
         WebSocketBridge.Connect();
 
         string call = Next();
@@ -96,9 +96,7 @@ public class WebSocketBridgeTests : IDisposable
     [Fact]
     public void InitializeFailureReachesErrorCallback()
     {
-        WebSocketBridge.Initialize("not a url", "http://127.0.0.1",
-            Marshal.GetFunctionPointerForDelegate(onOpen), Marshal.GetFunctionPointerForDelegate(onMessage),
-            Marshal.GetFunctionPointerForDelegate(onError), Marshal.GetFunctionPointerForDelegate(onClose));
+        Initialize("not a url");
         Assert.StartsWith("error ", Next());
 
         WebSocketBridge.Initialize("ws://127.0.0.1:" + port + "/", "http://127.0.0.1",
