@@ -20,23 +20,19 @@ namespace Helper
 
         public static string GetLocalIPAddress()
         {
-            string ipSap = "";
+            string ipAddress = "";
 
             try
             {
-                IPHostEntry hosti = null;
+                IPHostEntry hostEntry = Dns.GetHostEntry(System.Environment.MachineName);
 
-                string myHostName = null;
-                myHostName = System.Environment.MachineName;
-                hosti = Dns.GetHostEntry(myHostName);
-
-                foreach (IPAddress ip in hosti.AddressList)
+                foreach (IPAddress ip in hostEntry.AddressList)
                 {
                     if (ip.AddressFamily == AddressFamily.InterNetwork)
                     {
                         // Each IPv4 match overwrites the last, so the address returned is the last
                         // IPv4 entry in the host's list, not the first.
-                        ipSap = Convert.ToString(ip);
+                        ipAddress = Convert.ToString(ip);
                     }
                 }
             }
@@ -45,7 +41,7 @@ namespace Helper
             }
 
             // Stays empty when the host has no IPv4 address or when any lookup step throws.
-            return ipSap;
+            return ipAddress;
         }
 
         public static int GetMac([System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out, MarshalAs(UnmanagedType.LPStr)] System.Text.StringBuilder str)
