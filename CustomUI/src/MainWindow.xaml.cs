@@ -61,7 +61,7 @@ namespace CustomUI
                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
                 {
                     agreement.Visibility = Visibility.Hidden;
-                    agreemnetCheckBox.Visibility = Visibility.Hidden;
+                    agreementLink.Visibility = Visibility.Hidden;
                     InstallButton.Content = "Exit";
                     Content.Text = "A new version of AlfTrader installed on your computer. Downgrade not supported.";
                 }));
@@ -209,7 +209,7 @@ namespace CustomUI
                         InstallButton.Content = "Uninstall";
                         isInstall = false;
                         agreement.Visibility = Visibility.Hidden;
-                        agreemnetCheckBox.Visibility = Visibility.Hidden;
+                        agreementLink.Visibility = Visibility.Hidden;
                         Content.Text = "The uninstaller will delete AlfTrader from your computer. Click uninstall button to delete software.";
                     }
                 }
@@ -250,8 +250,7 @@ namespace CustomUI
         {
             // This restores the same colour the Path has in the XAML, undoing the white hover
             // state.
-            Color c = (Color)ColorConverter.ConvertFromString("#FF262626");
-            path.Fill = new SolidColorBrush(c);
+            path.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF262626"));
         }
 
         private void Close_MouseDown(object sender, MouseButtonEventArgs e)
